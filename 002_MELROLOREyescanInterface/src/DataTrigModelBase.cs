@@ -326,7 +326,7 @@ namespace MELROLOREyescanInterface
                 burstLengthOccurrenceCount /= 2;
             // Overlay waits a whole burst before looping back. A signal-trace scan loops back
             // after a single sample.
-            if (OverlayOrBurstScan.ScanMode == OverlayOrBurstScanModel.EScanMode.StandardOverlay)
+            if (OverlayOrBurstScan.ScanMode == OverlayOrBurstScanModel.EScanMode.OverlayScan)
                 valueAttribute3.Value = burstLengthOccurrenceCount.ToString();
             else
                 valueAttribute3.Value = "1";
@@ -484,7 +484,7 @@ namespace MELROLOREyescanInterface
             if (SingleClockEdge.SingleEdgeClocking) burstLengthOccurrenceCount4 /= 2;
             int burstLengthOccurrenceCount = burstLengthOccurrenceCount4;
             // Example: Latency 5, double-edge clocking, burst count 8 and MiddleOfBurst give
-            // latency 14 and shifted burst 12. With StandardOverlay they stay 10 and 8.
+            // latency 14 and shifted burst 12. With OverlayScan they stay 10 and 8.
             if (OverlayOrBurstScan.ScanMode == OverlayOrBurstScanModel.EScanMode.SignalTraceScan)
             {
                 if (OverlayOrBurstScan.SignalTraceScanPosition == OverlayOrBurstScanModel.ESignalTraceScanPosition.MiddleOfBurst)
@@ -549,7 +549,7 @@ namespace MELROLOREyescanInterface
             XmlNode occurrenceXNode = stepXifNode.SelectSingleNode("Occurrence");
             occurrenceXNode.Attributes.RemoveNamedItem("Value");
             XmlAttribute valueAttributeX = dataTrigDoc.CreateAttribute("Value");
-            if (OverlayOrBurstScan.ScanMode == OverlayOrBurstScanModel.EScanMode.StandardOverlay)
+            if (OverlayOrBurstScan.ScanMode == OverlayOrBurstScanModel.EScanMode.OverlayScan)
                 valueAttributeX.Value = burstLengthOccurrenceCount.ToString();
             else
                 valueAttributeX.Value = "1";
