@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using MELROLOREyescanInterface;
 using System.IO;    // for Directory
 using System.Drawing;     // for Point
 using System.Resources;     // for ResourceManager
@@ -246,7 +247,7 @@ namespace VeldaTro
 // <File Desc="Configuration file for MELROLOR3 and LPDDR3 created by LA Custom Configuration Creator SDA for MELROLOR/LPDDR" Date="Thursday, September 29, 2011">
             XmlNode fileNode = document.SelectSingleNode("File");
             XmlAttribute descAttr = document.CreateAttribute("Desc");
-            descAttr.Value = "Configuration file for " + MainModel.Instance.BusType.ToDescription() + " created by MELROLOR/LPDDR Custom Configuration Creator";
+            descAttr.Value = "Configuration file for " + MainModel.Instance.BusType.GetDescription() + " created by MELROLOR/LPDDR Custom Configuration Creator";
             fileNode.Attributes.Append(descAttr);
             XmlAttribute dateAttr = document.CreateAttribute("Date");
             // ToLongDateString uses the current culture, so the Date text differs between machines
@@ -277,7 +278,7 @@ namespace VeldaTro
             moduleOverviewSpecNode.Attributes.Append(attrModuleName);
 
             XmlAttribute attrModuleType = document.CreateAttribute("Type");
-            attrModuleType.Value = MainModel.Instance.Options.ModuleType.ToDescription();
+            attrModuleType.Value = MainModel.Instance.Options.ModuleType.GetDescription();
             moduleOverviewSpecNode.Attributes.Append(attrModuleType);
 
             XmlAttribute attrModuleNumSlots = document.CreateAttribute("NumSlots");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using MELROLOREyescanInterface;
 
 namespace VeldaTro
 {
@@ -134,7 +135,7 @@ namespace VeldaTro
                     // MaxWidth is treated below as a warning instead.
                     if (!foundBit)
                     {
-                        string info = "Bits " + leftMostBit.Signal.SignalIndex + " - " + (index - 1) + " of bus " + leftMostBit.Signal.Bus.MELROLORBus.ToDescription() + " on bus/signal " + label.LabelName + " were not found.";
+                        string info = "Bits " + leftMostBit.Signal.SignalIndex + " - " + (index - 1) + " of bus " + leftMostBit.Signal.Bus.MELROLORBus.GetDescription() + " on bus/signal " + label.LabelName + " were not found.";
                         AddBitMappingInfo(leftMostBit.Signal.Bus.MELROLORBus, info, EBitMapErrorLevel.Error);
                         // Removes exactly one bit per index in the run, so duplicates of the same
                         // index stay for a later round.
@@ -160,11 +161,11 @@ namespace VeldaTro
                     string info;
                     if (leftMostBit.Signal.SignalIndex == index - 1)
                     {
-                        info = "Bit " + leftMostBit.Signal.SignalIndex + " of bus " + leftMostBit.Signal.Bus.MELROLORBus.ToDescription() + " on bus/signal " + label.LabelName + " was not found.";
+                        info = "Bit " + leftMostBit.Signal.SignalIndex + " of bus " + leftMostBit.Signal.Bus.MELROLORBus.GetDescription() + " on bus/signal " + label.LabelName + " was not found.";
                     }
                     else
                     {
-                        info = "Bits " + leftMostBit.Signal.SignalIndex + " - " + (index - 1) + " of bus " + leftMostBit.Signal.Bus.MELROLORBus.ToDescription() + " on bus/signal " + label.LabelName + " were not found.";
+                        info = "Bits " + leftMostBit.Signal.SignalIndex + " - " + (index - 1) + " of bus " + leftMostBit.Signal.Bus.MELROLORBus.GetDescription() + " on bus/signal " + label.LabelName + " were not found.";
                     }
                     AddBitMappingInfo(leftMostBit.Signal.Bus.MELROLORBus, info, EBitMapErrorLevel.Warning);
                     for (int i = leftMostBit.Signal.SignalIndex; i < index; i++)

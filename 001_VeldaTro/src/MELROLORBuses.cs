@@ -117,3 +117,46 @@ namespace VeldaTro
     LPDDR3
   }
 }
+
+namespace VeldaTro
+{
+  using System;
+
+  /// <summary>
+  /// Which unit interval option applies to a signal of an EDDRBus member.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Field)]
+  public class UnitIntervalGroup : Attribute
+  {
+    public enum EUnitIntervalGroup { None, DataReadWrite, DataWriteOnly }
+
+    public UnitIntervalGroup(EUnitIntervalGroup group)
+    {
+      Group = group;
+    }
+
+    public EUnitIntervalGroup Group { get; private set; }
+
+    /// <summary>
+    /// The group on the given bus's EDDRBus member.
+    /// </summary>
+    public static EUnitIntervalGroup Of(EDDRBus bus)
+    {
+      return ((UnitIntervalGroup)GetCustomAttribute(typeof(EDDRBus).GetField(bus.ToString()), typeof(UnitIntervalGroup))).Group;
+    }
+  }
+
+  /// <summary>
+  /// Names of the single bits of an EDDRBus member, index for index.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Field)]
+  public class BitNames : Attribute
+  {
+    public BitNames(string[] names)
+    {
+      Names = names;
+    }
+
+    public string[] Names { get; private set; }
+  }
+}

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using System.Xml;
+using MELROLOREyescanInterface;
 
 namespace VeldaTro
 {
@@ -75,7 +76,7 @@ namespace VeldaTro
 				// for single-bit signals like RAS_, CAS_, etc...
 				if (Bus.MaxWidth == 1)
 				{
-					return Bus.MELROLORBus.ToDescription();
+					return Bus.MELROLORBus.GetDescription();
 				}
 				else if (Bus.SignalNames != null)
 				{
@@ -85,7 +86,7 @@ namespace VeldaTro
 				else
 				{
 					// base and index
-					return Bus.MELROLORBus.ToDescription() + "[" + SignalIndex + "]";
+					return Bus.MELROLORBus.GetDescription() + "[" + SignalIndex + "]";
 				}
 			}
 		}

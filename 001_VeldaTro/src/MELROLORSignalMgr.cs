@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MELROLOREyescanInterface;
 
 namespace VeldaTro
 {
@@ -13,7 +14,7 @@ namespace VeldaTro
         static readonly MELROLORSignalMgr _instance = new MELROLORSignalMgr();
         MELROLORSignalMgr()
         {
-            // Every EBusType other than Unknown must get an entry in both dictionaries, because
+            // Every EBusType other than Undefined must get an entry in both dictionaries, because
             // the Current* getters index them directly and throw on a missing key.
             Busses = new Dictionary<EBusType, List<MELROLORBusDefinition>>();
             DifferentialPairs = new Dictionary<EBusType, Dictionary<EDDRBus, EDDRBus>>();
@@ -162,7 +163,7 @@ namespace VeldaTro
             get
             {
                 EBusType currentBusType = MainModel.Instance.BusType;
-                if (currentBusType == EBusType.Unknown)
+                if (currentBusType == EBusType.Undefined)
                 {
                     return null;
                 }
@@ -178,7 +179,7 @@ namespace VeldaTro
             get 
             {
                 EBusType currentBusType = MainModel.Instance.BusType;
-                if (currentBusType == EBusType.Unknown)
+                if (currentBusType == EBusType.Undefined)
                 {
                     return null;
                 }
@@ -193,7 +194,7 @@ namespace VeldaTro
         {
             get
             {
-                if (MainModel.Instance.BusType == EBusType.Unknown)
+                if (MainModel.Instance.BusType == EBusType.Undefined)
                 {
                     return null;
                 }
@@ -212,7 +213,7 @@ namespace VeldaTro
         /// </summary>
         public MELROLORBusDefinition GetBusByEnum(EDDRBus bus)
         {
-            if (MainModel.Instance.BusType == EBusType.Unknown)
+            if (MainModel.Instance.BusType == EBusType.Undefined)
             {
                 return null;
             }
@@ -232,12 +233,12 @@ namespace VeldaTro
         }
 
         /// <summary>
-        /// Returns 0 both for an Unknown bus type and for a bus the current type lacks, so 0 cannot
+        /// Returns 0 both for an Undefined bus type and for a bus the current type lacks, so 0 cannot
         /// tell those cases apart.
         /// </summary>
         public int GetBusWidth(EDDRBus bus)
         {
-            if(MainModel.Instance.BusType == EBusType.Unknown)
+            if(MainModel.Instance.BusType == EBusType.Undefined)
             {
                 return 0;
             }
@@ -255,7 +256,7 @@ namespace VeldaTro
         }
 
         /// <summary>
-        /// Gets a bus of the current bus type by its string value. It may be either the enum.ToString() or Enum.ToDescription() result 
+        /// Gets a bus of the current bus type by its string value. It may be either the enum.ToString() or GetDescription() result 
         /// for the relevent bus. Returns null if the appropriate one is not found
         /// </summary>
         public MELROLORBusDefinition GetBusFromName(string melrolorBusName)
@@ -272,7 +273,7 @@ namespace VeldaTro
                 // list.
                 if(def.MELROLORBus.ToString() == melrolorBusName)
                     return def;
-                else if(def.MELROLORBus.ToDescription() == melrolorBusName)
+                else if(def.MELROLORBus.GetDescription() == melrolorBusName)
                     return def;
 
             }
@@ -291,7 +292,7 @@ namespace VeldaTro
             {
                 return false;
             }
-            // CurrentDifferentialPairs is null for an Unknown bus type, so two non-null
+            // CurrentDifferentialPairs is null for an Undefined bus type, so two non-null
             // assignments with equal indices reach this loop and throw in that state.
             foreach (KeyValuePair<EDDRBus, EDDRBus> kvp in CurrentDifferentialPairs)
             {
@@ -313,11 +314,11 @@ namespace VeldaTro
         public bool IsMELROLORSignalAssignmentValidForCurrentBusType(MELROLORSignalAssignment signal)
         {
             // A null assignment counts as valid here, while a bus absent from the current type's
-            // list, or an Unknown bus type, does not pass.
+            // list, or an Undefined bus type, does not pass.
             if(signal == null)
                 return true;
 
-            // CurrentBusses is null when the bus type is Unknown, so this loop throws in that
+            // CurrentBusses is null when the bus type is Undefined, so this loop throws in that
             // case; callers must select a bus type first.
             foreach(MELROLORBusDefinition melrolorBusDef in CurrentBusses)
             {

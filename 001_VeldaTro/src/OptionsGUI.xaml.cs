@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using MELROLOREyescanInterface;
 
 namespace VeldaTro
 {
@@ -11,6 +12,7 @@ namespace VeldaTro
         public OptionsGUI()
         {
             InitializeComponent();
+            x_moduleType.ItemsSource = Utils.EnumToList(typeof(EModuleType));
         }
 
         /// <summary>

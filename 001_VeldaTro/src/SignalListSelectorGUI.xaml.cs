@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using MELROLOREyescanInterface;
 
 namespace VeldaTro
 {
@@ -41,7 +42,7 @@ namespace VeldaTro
             _connectionSelectorMenu = new ContextMenu();
 
             MenuItem mi = new MenuItem();
-            mi.Header = PinConnection.EConnection.Ground.ToDescription();
+            mi.Header = PinConnection.EConnection.Ground.GetDescription();
             mi.Click += new RoutedEventHandler(SignalSelectorMenuItemClicked);
             mi.DataContext = pc;
             mi.Tag = PinConnection.EConnection.Ground;
@@ -51,7 +52,7 @@ namespace VeldaTro
             _connectionSelectorMenu.Items.Add(s);
 
             mi = new MenuItem();
-            mi.Header = PinConnection.EConnection.Unconnected.ToDescription();
+            mi.Header = PinConnection.EConnection.Unconnected.GetDescription();
             mi.Click += new RoutedEventHandler(SignalSelectorMenuItemClicked);
             mi.DataContext = pc;
             mi.Tag = PinConnection.EConnection.Unconnected;
@@ -63,7 +64,7 @@ namespace VeldaTro
             foreach (MELROLORBusDefinition bus in MELROLORSignalMgr.Instance.CurrentBusses)
             {
                 MenuItem busItem = new MenuItem();
-                busItem.Header = bus.MELROLORBus.ToDescription();
+                busItem.Header = bus.MELROLORBus.GetDescription();
                 busItem.Click += new RoutedEventHandler(SignalSelectorMenuItemClicked);
                 busItem.DataContext = pc;
                 // SignalSelectorMenuItemClicked casts this Tag back to EConnection and the string
@@ -111,7 +112,7 @@ namespace VeldaTro
                         signalButton.DataContext = pc;
                         // The bus travels as its description string and is turned back into an
                         // EDDRBus when the button is clicked.
-                        signalButton.Tag = bus.MELROLORBus.ToDescription();
+                        signalButton.Tag = bus.MELROLORBus.GetDescription();
 
                         MELROLORSignalAssignment melrolorSignal = new MELROLORSignalAssignment();
                         melrolorSignal.Bus = bus;
@@ -182,8 +183,8 @@ namespace VeldaTro
                 // Only bus items carry LAConnection, and their Header is always the bus
                 // description string.
                 string bus = (string) mi.Header;
-                // ToEnum is given EDDRBus.CK0 as its default.
-                EDDRBus busDef = bus.ToEnum(EDDRBus.CK0);
+                // The header is a bus description, so the lookup finds its bus.
+                EDDRBus busDef = Utils.GetValueFromDescription<EDDRBus>(bus);
 
                 // The user selected an LA signal.  
                 pc.LAPin.MELROLORSignal = new MELROLORSignalAssignment();
@@ -213,7 +214,7 @@ namespace VeldaTro
             // The user selected an LA signal.
             // Get the bus.
             string bus = (string) signalButton.Tag;
-            EDDRBus busDef = (bus).ToEnum(EDDRBus.CK0);
+            EDDRBus busDef = Utils.GetValueFromDescription<EDDRBus>(bus);
             // Get the signal.
             pc.LAPin.MELROLORSignal = new MELROLORSignalAssignment();
             pc.LAPin.MELROLORSignal.Bus = MELROLORSignalMgr.Instance.GetBusByEnum(busDef);

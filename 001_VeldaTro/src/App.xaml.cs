@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace VeldaTro
+{
+    public partial class App : Application
+    {
+    }
+}
