@@ -15,7 +15,7 @@ namespace MELROLOR.Tests
         }
 
         [Fact]
-        public void NewFootprintsComeFromTheTypeMenuWithUniqueNames()
+        public void NewFootprintsComeFromTheTypeMenuWithUniqueNamesAndCanBeDeleted()
         {
             VeldaTroState.Reset(EBusType.MELROLOR3);
 
@@ -27,6 +27,10 @@ namespace MELROLOR.Tests
             Assert.False(MainModel.Instance.IsFootprintNameUnique("Memory"));
             Assert.Same(memory, Assert.Single(MainModel.Instance.UserCreatedFootprints));
             Assert.Equal("Pod 2 CLK", memory.PinCollection.Pins[LAPodDefinition.NumBitsPerPod + LABitDefinition.ClockBit].Name);
+
+            MainModel.Instance.RemoveFootprint(memory);
+            Assert.Empty(MainModel.Instance.UserCreatedFootprints);
+            Assert.True(MainModel.Instance.IsFootprintNameUnique("Memory"));
         }
 
         [Fact]
