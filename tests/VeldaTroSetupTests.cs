@@ -39,16 +39,18 @@ namespace MELROLOR.Tests
             VeldaTroState.Reset(EBusType.MELROLOR3);
             Footprint fpga = VeldaTroState.AddFootprint("Custom LA Pod", "FPGA");
             VeldaTroState.Connect(fpga, 0, EDDRBus.DQ, 1);
+            fpga.PinCollection.Pins[1].Connection = PinConnection.EConnection.Ground;
 
             Footprint snapshot = fpga.Clone();
             VeldaTroState.Connect(fpga, 0, EDDRBus.DM, 2);
-            fpga.PinCollection.Pins[1].Connection = PinConnection.EConnection.Ground;
+            fpga.PinCollection.Pins[2].Connection = PinConnection.EConnection.Ground;
             MainModel.Instance.ReplaceFootprint(fpga, snapshot);
 
             Footprint restored = Assert.Single(MainModel.Instance.UserCreatedFootprints);
-            Assert.Equal("DQ[1]", SignalOn(restored, "Pod 1 D0"));
-            Assert.Equal(PinConnection.EConnection.LAConnection, restored.PinCollection["Pod 1 D1"].Connection);
+            Assert.Equal("DQ[1] Ground LAConnection", SignalOn(restored, "Pod 1 D0") + " " + SignalOn(restored, "Pod 1 D1") + " " + SignalOn(restored, "Pod 1 D2"));
             Assert.Equal(0, MainModel.Instance.GetNumberOfConnectionsToSignal(new MELROLORSignalAssignment(MELROLORSignalMgr.Instance.GetBusByEnum(EDDRBus.DM), 2)));
+            VeldaTroState.Connect(restored, 1, EDDRBus.DM, 3);
+            Assert.Equal("DM[3]", restored.GetAllPodMappings()[0].Bit[1].Signal.Name);
         }
 
         [Fact]
@@ -83,6 +85,8 @@ namespace MELROLOR.Tests
             Assert.Same(MELROLORSignalMgr.Instance.GetBusByEnum(EDDRBus.DQ), loadedMemory.PinCollection["Pod 1 D0"].GetMELROLORSignalAssignment().Bus);
             Assert.True(MainModel.Instance.Save(otherFile, out errStr));
             Assert.Equal(File.ReadAllText(file), File.ReadAllText(otherFile));
+            VeldaTroState.Connect(loadedMemory, 5, EDDRBus.DQ, 8);
+            Assert.Equal("DQ[8]", SignalOn(loadedMemory, "Pod 1 D5"));
         }
 
         [Fact]

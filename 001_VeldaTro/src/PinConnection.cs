@@ -250,9 +250,12 @@ namespace VeldaTro
             xmlWriter.WriteElementString("Connection", Connection.ToString());
 
             // If this connection is a Logic Analyzer connection, write the 
-            // LogicAnalyzerPin information
+            // LogicAnalyzerPin information; a pin hidden by Ground or NC keeps its pod and bit,
+            // so that it can take a signal again after loading.
             if (LAPin != null)
                 LAPin.SaveSetup(xmlWriter);
+            else if (_laPin != null)
+                new LogicAnalyzerPin(_laPin.Pod, _laPin.Bit).SaveSetup(xmlWriter);
             
             xmlWriter.WriteEndElement();
         }
@@ -320,11 +323,13 @@ namespace VeldaTro
         private void Copy(PinConnection pinConnectionToCopy)
         {
             Name = pinConnectionToCopy.Name;
-            // The source's LAPin is null unless it is an LAConnection, so a hidden pin is not
-            // copied.
+            // A pin hidden by Ground or NC is copied with its pod and bit only, so the copy can
+            // take a signal again.
             Connection = pinConnectionToCopy.Connection;
             if (pinConnectionToCopy.LAPin != null)
                 LAPin = new LogicAnalyzerPin(pinConnectionToCopy.LAPin);
+            else if (pinConnectionToCopy._laPin != null)
+                LAPin = new LogicAnalyzerPin(pinConnectionToCopy._laPin.Pod, pinConnectionToCopy._laPin.Bit);
             else
                 LAPin = null;
         }
