@@ -116,6 +116,8 @@ namespace MELROLOR.Tests
 
             Assert.Equal(new[] { PinConnection.EConnection.LAConnection, PinConnection.EConnection.Unconnected, PinConnection.EConnection.Unconnected },
                          memory.PinCollection.Pins.Take(3).Select(p => p.Connection));
+            MELROLORSignalAssignment lpddr3Signal = new MELROLORSignalAssignment(MELROLORSignalMgr.Instance.GetBusByEnum(EDDRBus.DQ), 3);
+            Assert.Equal(1, MainModel.Instance.GetNumberOfConnectionsToSignal(lpddr3Signal));
         }
 
         [Fact]

@@ -227,8 +227,11 @@ namespace VeldaTro
                 return;
 
             // If we are no longer a valid pin to where we are connected, disconnect entirely.
+            // Otherwise take the new bus type's definition of the bus, since signals match by it.
             if (!LAPin.IsMELROLORSignalAssignmentValidForCurrentBusType())
                 Connection = PinConnection.EConnection.Unconnected;
+            else if (LAPin.MELROLORSignal != null)
+                LAPin.MELROLORSignal.Bus = MELROLORSignalMgr.Instance.GetBusByEnum(LAPin.MELROLORSignal.Bus.MELROLORBus);
 
         }
 
