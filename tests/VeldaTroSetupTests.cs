@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using VeldaTro;
@@ -54,6 +56,21 @@ namespace MELROLOR.Tests
         }
 
         [Fact]
+        public void GroundingAPinAnnouncesThatItsSignalIsHidden()
+        {
+            VeldaTroState.Reset(EBusType.MELROLOR3);
+            Footprint fpga = VeldaTroState.AddFootprint("Custom LA Pod", "FPGA");
+            VeldaTroState.Connect(fpga, 0, EDDRBus.DQ, 31);
+            Pin pin = fpga.PinCollection.Pins[0];
+            List<string> announced = new List<string>();
+            pin.PropertyChanged += (sender, e) => announced.Add(e.PropertyName);
+
+            pin.Connection = PinConnection.EConnection.Ground;
+
+            Assert.Contains("LAPin", announced);
+        }
+
+        [Fact]
         public void SavedSetupLoadsBackWithBusTypeOptionsFootprintsAndSignals()
         {
             VeldaTroState.Reset(EBusType.MELROLOR4LT2500);
@@ -90,6 +107,25 @@ namespace MELROLOR.Tests
         }
 
         [Fact]
+        public void LoadingASetupWithNoFootprintsAnnouncesTheEmptiedList()
+        {
+            VeldaTroState.Reset(EBusType.LPDDR2);
+            VeldaTroState.AddFootprint("Softtouch", "Memory");
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<MELROLORCustomConfiguratorSettings><BusType>LPDDR3</BusType><Footprints/></MELROLORCustomConfiguratorSettings>");
+            List<string> announced = new List<string>();
+            PropertyChangedEventHandler listener = (sender, e) => announced.Add(e.PropertyName);
+            MainModel.Instance.PropertyChanged += listener;
+
+            string errStr;
+            try { Assert.True(MainModel.Instance.Load(file, out errStr), errStr); }
+            finally { MainModel.Instance.PropertyChanged -= listener; }
+
+            Assert.Contains("UserCreatedFootprints", announced);
+            Assert.Empty(MainModel.Instance.UserCreatedFootprints);
+        }
+
+        [Fact]
         public void AFileThatIsNotASetupIsRefused()
         {
             VeldaTroState.Reset(EBusType.LPDDR2);
@@ -110,7 +146,8 @@ namespace MELROLOR.Tests
             Footprint memory = VeldaTroState.AddFootprint("Softtouch", "Memory");
             VeldaTroState.Connect(memory, 0, EDDRBus.DQ, 3);
             VeldaTroState.Connect(memory, 1, EDDRBus.RAS, 0);
-            VeldaTroState.Connect(memory, 2, EDDRBus.DQ, 40);
+            // LPDDR3's DQ is 32 wide, so DQ[32] is the first index it lacks.
+            VeldaTroState.Connect(memory, 2, EDDRBus.DQ, 32);
 
             MainModel.Instance.BusType = EBusType.LPDDR3;
 

@@ -605,6 +605,7 @@ namespace VeldaTro
 				// Footprints are replaced only when a Footprints node exists; otherwise the
 				// current ones are kept.
 				UserCreatedFootprints = new ObservableCollection<Footprint>();
+				OnPropertyChanged("UserCreatedFootprints");
 
 				XmlNodeList footprintNodeList = footprintsNode.SelectNodes("Footprint");
 				if (footprintNodeList != null)

@@ -324,10 +324,7 @@ namespace VeldaTro
             {
                 if(melrolorBusDef.MELROLORBus == signal.Bus.MELROLORBus)
                 {
-                    // SignalIndex is accepted up to and including MaxWidth, so for a 64-wide DQ an
-                    // index of 64 passes as well as 0 through 63. Changing this to a strict
-                    // less-than shifts which indices count as valid for every bus.
-                    if(signal.SignalIndex <= melrolorBusDef.MaxWidth)
+                    if(signal.SignalIndex < melrolorBusDef.MaxWidth)
                         return true;
                     else
                         return false;

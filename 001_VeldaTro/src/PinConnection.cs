@@ -108,6 +108,8 @@ namespace VeldaTro
                 // The duplicate flag depends on the connection type, so bindings must re-read it
                 // whenever the type changes.
                 OnPropertyChanged("ErroneouslyConnectedToSameMELROLORSignal");
+                // LAPin is hidden unless the connection is a logic analyzer one, so it changes too.
+                OnPropertyChanged("LAPin");
                 OnPinConnectionChanged(EventArgs.Empty);
             }
         }
