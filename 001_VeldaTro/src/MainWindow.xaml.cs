@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Windows;
 using Microsoft.Win32;
 using MELROLOREyescanInterface;
@@ -16,8 +17,13 @@ namespace VeldaTro
         public MainWindow()
         {
             InitializeComponent();
-            x_busType.ItemsSource = Utils.EnumToList(typeof(EBusType));
+            // Undefined, the first member, is not offered: the signal lists need a bus type.
+            IList busTypes = Utils.EnumToList(typeof(EBusType));
+            busTypes.RemoveAt(0);
+            x_busType.ItemsSource = busTypes;
             DataContext = MainModel.Instance;
+            // The footprints can be edited only once a bus type is chosen, from the list or by Load Setup.
+            MainModel.Instance.PropertyChanged += (sender, e) => x_footprints.IsEnabled = MainModel.Instance.BusType != EBusType.Undefined;
         }
 
         /// <summary>
