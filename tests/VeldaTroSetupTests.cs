@@ -158,6 +158,39 @@ namespace MELROLOR.Tests
         }
 
         [Fact]
+        public void APinLoadedWithNoChannelKeepsItsLogicAnalyzerConnectionThroughABusTypeChange()
+        {
+            VeldaTroState.Reset(EBusType.MELROLOR3);
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<MELROLORCustomConfiguratorSettings><BusType>MELROLOR3</BusType><Footprints><Footprint><Name>Custom LA Pod</Name><FullTypeName>Custom LA Pod</FullTypeName><UserName>Old</UserName>"
+                + "<PinCollection><Pin><PinConnection><Name>Pod 1 D0</Name><Connection>Unconnected</Connection></PinConnection></Pin></PinCollection></Footprint></Footprints></MELROLORCustomConfiguratorSettings>");
+            string errStr;
+            Assert.True(MainModel.Instance.Load(file, out errStr), errStr);
+            Pin pin = MainModel.Instance.UserCreatedFootprints[0].PinCollection["Pod 1 D0"];
+            pin.Connection = PinConnection.EConnection.LAConnection;
+
+            MainModel.Instance.BusType = EBusType.LPDDR3;
+
+            Assert.Equal(PinConnection.EConnection.LAConnection, pin.Connection);
+        }
+
+        [Fact]
+        public void WithNoBusTypeASignalIsNotValidAndNoClockPairIsDifferential()
+        {
+            VeldaTroState.Reset(EBusType.MELROLOR3);
+            Footprint fpga = VeldaTroState.AddFootprint("Custom LA Pod", "FPGA");
+            VeldaTroState.Connect(fpga, LABitDefinition.ClockBit, EDDRBus.CK0, 0);
+            VeldaTroState.Connect(fpga, LABitDefinition.ClockBit + 1, EDDRBus.CK0Not, 0);
+            MELROLORSignalAssignment clock = fpga.PinCollection.Pins[LABitDefinition.ClockBit].GetMELROLORSignalAssignment();
+            MELROLORSignalAssignment clockNot = fpga.PinCollection.Pins[LABitDefinition.ClockBit + 1].GetMELROLORSignalAssignment();
+
+            MainModel.Instance.BusType = EBusType.Undefined;
+
+            Assert.Equal(PinConnection.EConnection.Unconnected, fpga.PinCollection.Pins[LABitDefinition.ClockBit].Connection);
+            Assert.False(MELROLORSignalMgr.Instance.IsDifferentialPair(clock, clockNot));
+        }
+
+        [Fact]
         public void SanityCheckRefusesASetupWithNoBusTypeOrNoAssignedSignal()
         {
             string errStr;

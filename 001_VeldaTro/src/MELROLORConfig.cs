@@ -537,7 +537,7 @@ namespace VeldaTro
 				// whitespace.
 				settings.IndentChars = ("");
 				settings.OmitXmlDeclaration = true;
-				XmlWriter xmlWriter = XmlWriter.Create(filename, settings);
+				using XmlWriter xmlWriter = XmlWriter.Create(filename, settings);
 
 				// Write footprint setup information
 				xmlWriter.WriteStartElement("MELROLORCustomConfiguratorSettings");

@@ -43,9 +43,8 @@ namespace VeldaTro
             melrolor3BusList.Add(new MELROLORBusDefinition(EDDRBus.ZQ, 1));
             Busses[EBusType.MELROLOR3] = melrolor3BusList;
             Dictionary<EDDRBus, EDDRBus> melrolor3DiffPairs = new Dictionary<EDDRBus, EDDRBus>();
-            // MELROLOR3 pairs only CK0 and DQS, although CK1 and CK1Not are listed, so
-            // IsDifferentialPair reports CK1 with CK1Not as not a pair for MELROLOR3.
             melrolor3DiffPairs.Add(EDDRBus.CK0, EDDRBus.CK0Not);
+            melrolor3DiffPairs.Add(EDDRBus.CK1, EDDRBus.CK1Not);
             melrolor3DiffPairs.Add(EDDRBus.DQS, EDDRBus.DQSNot);
             DifferentialPairs[EBusType.MELROLOR3] = melrolor3DiffPairs;
 
@@ -292,8 +291,9 @@ namespace VeldaTro
             {
                 return false;
             }
-            // CurrentDifferentialPairs is null for an Undefined bus type, so two non-null
-            // assignments with equal indices reach this loop and throw in that state.
+            // CurrentDifferentialPairs is null for an Undefined bus type, which has no pairs.
+            if (CurrentDifferentialPairs == null)
+                return false;
             foreach (KeyValuePair<EDDRBus, EDDRBus> kvp in CurrentDifferentialPairs)
             {
                 EDDRBus pos = kvp.Key;
@@ -318,8 +318,9 @@ namespace VeldaTro
             if(signal == null)
                 return true;
 
-            // CurrentBusses is null when the bus type is Undefined, so this loop throws in that
-            // case; callers must select a bus type first.
+            // CurrentBusses is null when the bus type is Undefined, which has no valid signal.
+            if (CurrentBusses == null)
+                return false;
             foreach(MELROLORBusDefinition melrolorBusDef in CurrentBusses)
             {
                 if(melrolorBusDef.MELROLORBus == signal.Bus.MELROLORBus)

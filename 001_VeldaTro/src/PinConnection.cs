@@ -224,8 +224,8 @@ namespace VeldaTro
         public void Validate()
         {
             // Disconnecting only changes the type. The pin is kept, so its old assignment
-            // reappears if the type is set back.
-            if (Connection != EConnection.LAConnection)
+            // reappears if the type is set back. A connection with no pin has no signal to check.
+            if (Connection != EConnection.LAConnection || LAPin == null)
                 return;
 
             // If we are no longer a valid pin to where we are connected, disconnect entirely.
