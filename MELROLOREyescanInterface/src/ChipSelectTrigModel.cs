@@ -101,31 +101,31 @@ namespace MELROLOREyescanInterface
                  XmlNode storeQual = trigger.SelectSingleNode("StoreQual");
                  if (storeQual == null) return doc;
 
-                 XmlNode mode = storeQual.SelectSingleNode("Event");
-                 if (mode == null) return doc;
-                 XmlNode modeAnything = mode.SelectSingleNode("Anything");
-                 if (modeAnything != null)
+                 XmlNode eventNode = storeQual.SelectSingleNode("Event");
+                 if (eventNode == null) return doc;
+                 XmlNode anythingNode = eventNode.SelectSingleNode("Anything");
+                 if (anythingNode != null)
                  {
                      // Anything is removed first, so the Event ends up holding only the
                      // clock-enable conditions.
-                     mode.RemoveChild(modeAnything);
+                     eventNode.RemoveChild(anythingNode);
                  }
 
                 List<XmlNode> toAppend = new List<XmlNode>();
                 List<ClockEnableSelectionModel> activeClkEnable = this.ClockEnableCollection.GetActiveClockEnables();
                 foreach (ClockEnableSelectionModel model in activeClkEnable)
                 {
-                    XmlElement tst = doc.CreateElement("BusSignal");
-                    tst.SetAttribute("Name", "CKE");
-                    tst.SetAttribute("Bit", model.ClockEnableNum.ToString());
-                    tst.SetAttribute("Operator", "High");
-                    toAppend.Add(tst);
+                    XmlElement clockEnableNode = doc.CreateElement("BusSignal");
+                    clockEnableNode.SetAttribute("Name", "CKE");
+                    clockEnableNode.SetAttribute("Bit", model.ClockEnableNum.ToString());
+                    clockEnableNode.SetAttribute("Operator", "High");
+                    toAppend.Add(clockEnableNode);
                 }
 
                 // A single clock enable goes straight into the Event without an And.
                 if (toAppend.Count == 1)
                 {
-                    mode.AppendChild(toAppend[0]);
+                    eventNode.AppendChild(toAppend[0]);
                     return doc;
                 }
                 else 
@@ -144,7 +144,7 @@ namespace MELROLOREyescanInterface
                         newAndNode.AppendChild(toAppend[i]);
                         andNode = newAndNode;
                     }
-                    mode.AppendChild(andNode);
+                    eventNode.AppendChild(andNode);
                 }
             }
             return doc;

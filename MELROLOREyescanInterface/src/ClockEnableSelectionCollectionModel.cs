@@ -103,11 +103,11 @@ namespace MELROLOREyescanInterface
         {
             // Returns the active entries themselves, in collection order, in a new list.
             List<ClockEnableSelectionModel> list = new List<ClockEnableSelectionModel>();
-            foreach (ClockEnableSelectionModel chipSelect in ClockEnableCollection)
+            foreach (ClockEnableSelectionModel ClockEnableSelect in ClockEnableCollection)
             {
-                if (chipSelect.ClockEnableActive)
+                if (ClockEnableSelect.ClockEnableActive)
                 {
-                    list.Add(chipSelect);
+                    list.Add(ClockEnableSelect);
                 }
             }
             return list;
@@ -128,10 +128,10 @@ namespace MELROLOREyescanInterface
         {
             // Writes one ClockEnable element per line, in index order, because Read matches them
             // back by position.
-            foreach (ClockEnableSelectionModel ClcokEnableSelect in ClockEnableCollection)
+            foreach (ClockEnableSelectionModel ClockEnableSelect in ClockEnableCollection)
             {
                 xmlWriter.WriteStartElement("ClockEnable");
-                ClcokEnableSelect.Write(xmlWriter);
+                ClockEnableSelect.Write(xmlWriter);
                 xmlWriter.WriteEndElement();
             }
         }

@@ -74,9 +74,9 @@ namespace MELROLOREyescanInterface
         }
 
         //===========================================================
-        public void Read(XmlNode chipSelectNode)
+        public void Read(XmlNode clockEnableNode)
         {
-            XmlNode activeNode = chipSelectNode.SelectSingleNode("Active");
+            XmlNode activeNode = clockEnableNode.SelectSingleNode("Active");
             // If the Active element is missing, the current flag is left as it is.
             if (activeNode != null)
             {

@@ -142,8 +142,8 @@ namespace MELROLOREyescanInterface
                         ecActiveNode.SetAttribute("Name", "CKE");
                         // A ClockEnableSelection of 0 means none. Otherwise it is one-based, so
                         // selection 2 qualifies CKE bit 1.
-                        int ecActiveNodeUshort = chipSelect.ClockEnableSelection - 1;
-                        ecActiveNode.SetAttribute("Bit", ecActiveNodeUshort.ToString());
+                        int clockEnableBit = chipSelect.ClockEnableSelection - 1;
+                        ecActiveNode.SetAttribute("Bit", clockEnableBit.ToString());
                         ecActiveNode.SetAttribute("Operator", "High");
 
                         XmlElement andNode2 = commandAddrTrigDoc.CreateElement("And");

@@ -195,8 +195,8 @@ namespace MELROLOREyescanInterface
         /// </summary>
         public XmlNode SaveSetup()
         {
-            XmlDocument commandAddrTrigDoc = new XmlDocument();
-            System.Xml.XPath.XPathNavigator rootNav = commandAddrTrigDoc.CreateNavigator();
+            XmlDocument dataTrigDoc = new XmlDocument();
+            System.Xml.XPath.XPathNavigator rootNav = dataTrigDoc.CreateNavigator();
 
             using (XmlWriter writer = rootNav.AppendChild())
             {
@@ -222,7 +222,7 @@ namespace MELROLOREyescanInterface
             }
             // This returns the XmlDocument, whose Name is "#document". LoadSetup only accepts the
             // root element, so pass its DocumentElement back.
-            return commandAddrTrigDoc;
+            return dataTrigDoc;
         }
 
         /// <summary>
@@ -398,8 +398,8 @@ namespace MELROLOREyescanInterface
                     // one-based, so selection 2 qualifies CKE bit 1.
                     XmlElement ecActiveNode = xmlDoc.CreateElement("BusSignal");
                     ecActiveNode.SetAttribute("Name", "CKE");
-                    int ecActiveNodeUshort = chipSelect.ClockEnableSelection - 1;
-                    ecActiveNode.SetAttribute("Bit", ecActiveNodeUshort.ToString());
+                    int clockEnableBit = chipSelect.ClockEnableSelection - 1;
+                    ecActiveNode.SetAttribute("Bit", clockEnableBit.ToString());
                     ecActiveNode.SetAttribute("Operator", "High");
 
                     XmlElement yetAnotherAnd = xmlDoc.CreateElement("And");
@@ -532,7 +532,7 @@ namespace MELROLOREyescanInterface
             {
                 // Example: 10 - 8 = 2. A scan-position shift is added to both values, so the shift
                 // does not change this difference unless the clamp applied.
-                int bizzareVar = latencyCount - burstLengthOccurrenceCount4;
+                int remainingLatencyCount = latencyCount - burstLengthOccurrenceCount4;
 
                 XmlNode step5Node = rootStepNodes[4];
                 XmlNodeList stepall5ifNodes = step5Node.SelectNodes("If");
@@ -540,7 +540,7 @@ namespace MELROLOREyescanInterface
                 XmlNode occurrence51Node = if51Node.SelectSingleNode("Occurrence");
                 occurrence51Node.Attributes.RemoveNamedItem("Value");
                 XmlAttribute valueAttribute5 = dataTrigDoc.CreateAttribute("Value");
-                valueAttribute5.Value = bizzareVar.ToString();
+                valueAttribute5.Value = remainingLatencyCount.ToString();
                 occurrence51Node.Attributes.Append(valueAttribute5);
             }
             // Index 5 is Step 6. It gets the unshifted burst count for overlay, otherwise 1.

@@ -376,9 +376,9 @@ namespace VeldaTro
 			get
 			{
 				var copiedFootprints = new ObservableCollection<Footprint>();
-				foreach (var royalFootprint in UserCreatedFootprints)
+				foreach (var footprint in UserCreatedFootprints)
 				{
-					copiedFootprints.Add(royalFootprint.Clone());
+					copiedFootprints.Add(footprint.Clone());
 				}
 				return copiedFootprints;
 			}

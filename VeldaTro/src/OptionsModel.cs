@@ -140,32 +140,32 @@ namespace VeldaTro
                 return true;
             }
 
-            XmlNode configModuleName = optionsNode.SelectSingleNode("ModuleName");
-            if (configModuleName != null)
+            XmlNode configModuleNameNode = optionsNode.SelectSingleNode("ModuleName");
+            if (configModuleNameNode != null)
             {
-                ConfigModuleName = configModuleName.InnerText;
+                ConfigModuleName = configModuleNameNode.InnerText;
             }
 
-            XmlNode moduleType = optionsNode.SelectSingleNode("ModuleType");
-            if (moduleType != null)
+            XmlNode moduleTypeNode = optionsNode.SelectSingleNode("ModuleType");
+            if (moduleTypeNode != null)
             {
                 // Save writes ModuleType.ToString(), so this parses the enum name back. A name not
                 // in EModuleType throws.
-                ModuleType = (EModuleType)Enum.Parse(typeof(EModuleType), moduleType.InnerText);
+                ModuleType = (EModuleType)Enum.Parse(typeof(EModuleType), moduleTypeNode.InnerText);
             }
 
-            XmlNode readUnitInterval = optionsNode.SelectSingleNode("ReadUnitInterval");
-            if (readUnitInterval != null)
+            XmlNode readUnitIntervalNode = optionsNode.SelectSingleNode("ReadUnitInterval");
+            if (readUnitIntervalNode != null)
             {
                 // LastChild is the element's text node, so the element must contain text.
                 // Convert.ToInt32 throws on text that is not an integer.
-                ReadUnitInterval = Convert.ToInt32(readUnitInterval.LastChild.InnerText);
+                ReadUnitInterval = Convert.ToInt32(readUnitIntervalNode.LastChild.InnerText);
             }
 
-            XmlNode writeUnitInterval = optionsNode.SelectSingleNode("WriteUnitInterval");
-            if (writeUnitInterval != null)
+            XmlNode writeUnitIntervalNode = optionsNode.SelectSingleNode("WriteUnitInterval");
+            if (writeUnitIntervalNode != null)
             {
-                WriteUnitInterval = Convert.ToInt32(writeUnitInterval.LastChild.InnerText);
+                WriteUnitInterval = Convert.ToInt32(writeUnitIntervalNode.LastChild.InnerText);
             }
             return true;
         }

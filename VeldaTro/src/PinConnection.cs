@@ -160,8 +160,8 @@ namespace VeldaTro
 
                 // The model-wide count includes this pin, so a count above 1 means at least one
                 // other pin shares the signal.
-                int num = MainModel.Instance.GetNumberOfConnectionsToSignal(signal);
-                if (num > 1)
+                int numConnections = MainModel.Instance.GetNumberOfConnectionsToSignal(signal);
+                if (numConnections > 1)
                     return true;
                 else
                     return false;
