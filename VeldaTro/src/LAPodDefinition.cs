@@ -141,7 +141,7 @@ namespace VeldaTro
             // Read once here, since each read rescans every bit.
             bool requiresTwoCopies = this.RequiresTwoCopies;
 
-            if (bitNum == 16)
+            if (bitNum == LABitDefinition.ClockBit)
             {  // Clock
                 if (requiresTwoCopies)
                 {
@@ -203,12 +203,12 @@ namespace VeldaTro
         /// </summary>
         public string GetClockBitThreshold()
         {
-            if (this.Bit[16] == null || this.Bit[17] == null)
+            if (this.Bit[LABitDefinition.ClockBit] == null || this.Bit[LABitDefinition.ClockNotBit] == null)
             {
                 return "HSTL";
             }
 
-            if (MELROLORSignalMgr.Instance.IsDifferentialPair(this.Bit[16].Signal, this.Bit[17].Signal))
+            if (MELROLORSignalMgr.Instance.IsDifferentialPair(this.Bit[LABitDefinition.ClockBit].Signal, this.Bit[LABitDefinition.ClockNotBit].Signal))
             {
                 return "Differential";
             }

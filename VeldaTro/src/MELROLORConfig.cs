@@ -100,7 +100,7 @@ namespace VeldaTro
 
 		public bool Equals(MELROLORSignalAssignment melrolorSig)
 		{
-			if ((object)melrolorSig == null) return false;
+			if (melrolorSig == null) return false;
 			// Bus is compared by reference, so both sides must hold the shared bus instances from
 			// MELROLORSignalMgr; an equal-looking bus built elsewhere never matches.
 			return (ReferenceEquals(Bus,melrolorSig.Bus) && (SignalIndex == melrolorSig.SignalIndex));

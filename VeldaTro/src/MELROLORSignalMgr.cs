@@ -201,8 +201,7 @@ namespace VeldaTro
                 {
                     // The default is whichever definition was added first for the type, CK0 in
                     // every list; reordering the lists changes the default.
-                    MELROLORBusDefinition firstBus = Busses[MainModel.Instance.BusType].First();
-                    return firstBus;
+                    return Busses[MainModel.Instance.BusType].First();
                 }
             }
         }
